@@ -51,8 +51,7 @@ public class MenuButton : MonoBehaviour
 
     private void Awake()
     {
-        TextMeshProUGUI label = GetComponentInChildren<TextMeshProUGUI>(true);
-        if (label != null) label.text = buttonTextString;
+        GetComponentInChildren<TextMeshProUGUI>(true).text = buttonTextString;
     }
 
     public void RegisterHover()
