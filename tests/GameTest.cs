@@ -39,11 +39,42 @@ public abstract class GameTest
         return component;
     }
 
+    protected static Transform Node(string name, Component? parent = null)
+    {
+        Transform node = new GameObject(name).transform;
+        node.parent = parent?.transform;
+        return node;
+    }
+
     protected static TextMeshProUGUI Label(string name, string text, Component? parent = null)
     {
         TextMeshProUGUI label = Make<TextMeshProUGUI>(name, parent);
         label.text = text;
         return label;
+    }
+
+    protected static MenuButton Button(string label, Component? parent = null)
+    {
+        MenuButton button = Make<MenuButton>(label + " Button", parent, active: false);
+        Make<TextMeshProUGUI>("ButtonText", button);
+        button.buttonTextString = label;
+        button.gameObject.SetActive(true);
+        return button;
+    }
+
+    protected static MenuPageSaves SavesPage(string saveName)
+    {
+        MenuPage page = Make<MenuPage>("Saves Page", active: false);
+        page.menuPageIndex = MenuPageIndex.ServerList;
+        MenuPageSaves saves = page.gameObject.AddComponent<MenuPageSaves>();
+        saves.saveFileHeader = Label("Save Header", "", page);
+        Label("Info Row 1", "Total Haul: $12K\nCurrent Moon: 3", page);
+        saves.saveFileInfoRow3 = Make<TextMeshProUGUI>("Info Row 3", page);
+        saves.saveFileRenameButton = Node("Rename", page).gameObject;
+        page.gameObject.SetActive(true);
+        saves.saveFileInfoRow3.text = "Alice, Bob";
+        saves.SaveFileSelected(saveName);
+        return saves;
     }
 
     protected static string LoggedWhile(Action action)

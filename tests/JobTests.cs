@@ -75,7 +75,8 @@ public class JobTests : GameTest
         TextMeshProUGUI text = info.gameObject.AddComponent<TextMeshProUGUI>();
         info.textRectTransform = text.rectTransform;
         info.ItemInfoText("Press [E] to pick up");
-        Assert.Equal("[E]で拾う", text.text);
+        Assert.Equal("[E]で拾う", info.shownMessage);
+        Assert.Equal(15f, text.fontSize);
         info.Update();
         info.Update();
         Assert.Equal(6f, info.textRectTransform.localPosition.y);
@@ -83,12 +84,10 @@ public class JobTests : GameTest
         ItemInfoExtraUI extra = Make<ItemInfoExtraUI>("Item Info Extra");
         ArenaMessageUI arena = Make<ArenaMessageUI>("Arena Message");
         ArenaMessageWinUI win = Make<ArenaMessageWinUI>("Arena Win");
-        foreach (Component ui in new Component[] { extra, arena, win }) ui.gameObject.AddComponent<TextMeshProUGUI>();
         extra.ItemInfoText("Health Pack");
         arena.ArenaText("Fight!");
         win.ArenaText("You won!");
-        Assert.Equal(new[] { "回復パック", "ファイト！", "勝利！" },
-            new Component[] { extra, arena, win }.Select(ui => ui.GetComponent<TMP_Text>().text));
+        Assert.Equal(new[] { "回復パック", "ファイト！", "勝利！" }, new[] { extra.shownMessage, arena.shownMessage, win.shownMessage });
     }
 
     [Fact]
@@ -96,15 +95,6 @@ public class JobTests : GameTest
     {
         Assert.Equal("設定", Button("Settings").GetComponentInChildren<TMP_Text>().text);
         Assert.Equal("", Button("BUTTON").GetComponentInChildren<TMP_Text>().text);
-    }
-
-    protected static MenuButton Button(string label, Component? parent = null)
-    {
-        MenuButton button = Make<MenuButton>(label + " Button", parent, active: false);
-        Make<TextMeshProUGUI>("ButtonText", button);
-        button.buttonTextString = label;
-        button.gameObject.SetActive(true);
-        return button;
     }
 
     [Fact]
@@ -153,29 +143,14 @@ public class JobTests : GameTest
         Assert.Equal((width - 100f) / 2f, rename.anchoredPosition.x);
     }
 
-    protected static MenuPageSaves SavesPage(string saveName)
-    {
-        MenuPage page = Make<MenuPage>("Saves Page", active: false);
-        page.menuPageIndex = MenuPageIndex.ServerList;
-        MenuPageSaves saves = page.gameObject.AddComponent<MenuPageSaves>();
-        saves.saveFileHeader = Label("Save Header", "", page);
-        Label("Info Row 1", "Total Haul: $12K\nCurrent Moon: 3", page);
-        saves.saveFileInfoRow3 = Label("Info Row 3", "Alice, Bob", page);
-        saves.saveFileRenameButton = new GameObject("Rename");
-        saves.saveFileRenameButton.transform.parent = page.transform;
-        page.gameObject.SetActive(true);
-        saves.SaveFileSelected(saveName);
-        return saves;
-    }
-
     [Fact]
     public void PopUpsAreTranslatedTogether()
     {
         MenuManager menu = Make<MenuManager>("Menu Manager");
         menu.PagePopUp("Quit", "Are you sure you want to quit?", "Yes");
         Assert.Equal(new[] { "終了", "本当に終了しますか？", "はい" }, new[] { menu.popUpHeaderShown, menu.popUpBodyShown }.Concat(menu.popUpButtonsShown));
-        menu.PagePopUpTwoOptions("Warning", "Unsaved progress", "Yes", "No");
-        Assert.Equal(new[] { "警告", "Unsaved progress", "はい", "いいえ" }, new[] { menu.popUpHeaderShown, menu.popUpBodyShown }.Concat(menu.popUpButtonsShown));
+        menu.PagePopUpTwoOptions("Leave lobby", "Are you sure you want to quit?", "Yes", "No");
+        Assert.Equal(new[] { "Leave lobby", "本当に終了しますか？", "はい", "いいえ" }, new[] { menu.popUpHeaderShown, menu.popUpBodyShown }.Concat(menu.popUpButtonsShown));
     }
 
     [Fact]

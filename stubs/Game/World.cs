@@ -35,8 +35,9 @@ public class StatsUI : MonoBehaviour
 public class ItemInfoUI : MonoBehaviour
 {
     public RectTransform? textRectTransform;
+    public string shownMessage = "";
 
-    public void ItemInfoText(string message) => GetComponent<TMP_Text>().text = message;
+    public void ItemInfoText(string message) => GetComponent<TMP_Text>().text = shownMessage = message;
 
     public void Update()
     {
@@ -45,17 +46,23 @@ public class ItemInfoUI : MonoBehaviour
 
 public class ItemInfoExtraUI : MonoBehaviour
 {
-    public void ItemInfoText(string message) => GetComponent<TMP_Text>().text = message;
+    public string shownMessage = "";
+
+    public void ItemInfoText(string message) => shownMessage = message;
 }
 
 public class ArenaMessageUI : MonoBehaviour
 {
-    public void ArenaText(string message) => GetComponent<TMP_Text>().text = message;
+    public string shownMessage = "";
+
+    public void ArenaText(string message) => shownMessage = message;
 }
 
 public class ArenaMessageWinUI : MonoBehaviour
 {
-    public void ArenaText(string message) => GetComponent<TMP_Text>().text = message;
+    public string shownMessage = "";
+
+    public void ArenaText(string message) => shownMessage = message;
 }
 
 public class MapShopScreen : MonoBehaviour
