@@ -188,6 +188,10 @@ public class JobTests : GameTest
         Assert.Equal("総回収額: $5K", text.text);
         text.text = "Password";
         Assert.Equal("<voffset=0.65em>パスワード</voffset>", text.text);
+        text.text = "Right.";
+        Assert.Equal("Right.", text.text);
+        text.text = null!;
+        Assert.Equal("", text.text);
     }
 
     [Fact]

@@ -562,8 +562,9 @@ internal static class FontManager
         // pixels.
         return screenPoint.y <= Screen.height * 0.5f;
     }
-    internal static string NormalizeTranslatedMarkup(TMP_Text component, string text)
+    internal static string? NormalizeTranslatedMarkup(TMP_Text component, string? text)
     {
+        if (text == null) return null;
         if (Plugin.EnableJapaneseFont.Value && ((UnityEngine.Object)component).name == "Info Row 1" && ContainsJapanese(text)
             && text.Contains("<sprite name=$$>") && !text.Contains("<nobr>") && ((Component)component).GetComponentInParent<MenuPageSaves>(true))
         {

@@ -41,14 +41,14 @@ internal static class TranslationManager
 
     /// <summary>
     /// The Japanese of a text, or the text itself when it is blank, when translation is off or
-    /// when nothing matches. With injectMapPositions, a text with no exact entry is also matched
+    /// when nothing matches; a blank entry counts as none. With injectMapPositions, a text with no exact entry is also matched
     /// against the entries with numbered places, and what stands at each place is carried over.
     /// </summary>
     internal static string Translate(string text, bool injectMapPositions = false)
     {
         if (string.IsNullOrWhiteSpace(text) || !Plugin.EnableTranslation.Value)
             return text;
-        if (TryTranslateLookup(text, out string translated))
+        if (TryTranslateLookup(text, out string translated) && !string.IsNullOrWhiteSpace(translated))
             return translated;
         if (!injectMapPositions)
             return text;
