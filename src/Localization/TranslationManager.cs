@@ -41,8 +41,9 @@ internal static class TranslationManager
 
     /// <summary>
     /// The Japanese of a text, or the text itself when it is blank, when translation is off or
-    /// when nothing matches; a blank entry counts as none. With injectMapPositions, a text with no exact entry is also matched
-    /// against the entries with numbered places, and what stands at each place is carried over.
+    /// when nothing matches; a blank entry counts as none. With injectMapPositions, a text with no
+    /// exact entry is also matched against the entries with numbered places, and what stands at
+    /// each place is carried over.
     /// </summary>
     internal static string Translate(string text, bool injectMapPositions = false)
     {
