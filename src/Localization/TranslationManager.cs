@@ -16,10 +16,10 @@ internal static class TranslationManager
     private static readonly Dictionary<string, string> s_lookup = LoadLookup();
     /// <summary>
     /// The entries whose English holds numbered places, each as a pattern that captures the parts
-    /// of a text standing at those places.
+    /// of a text standing at those places; blank entries are left out.
     /// </summary>
     private static readonly List<(Regex Pattern, string Translated)> s_placeEntries = s_lookup
-        .Where(entry => s_place.IsMatch(entry.Key))
+        .Where(entry => s_place.IsMatch(entry.Key) && !string.IsNullOrWhiteSpace(entry.Value))
         .Select(entry => (new Regex(@"\A" + Regex.Replace(Regex.Escape(entry.Key), @"\\\{(\d+)}", "(?<p$1>.+?)") + @"\z"), entry.Value))
         .ToList();
 
