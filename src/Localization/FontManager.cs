@@ -128,16 +128,16 @@ internal static class FontManager
 
     private static bool IsPlayerNameText(TMP_Text component)
     {
-        MenuPlayerListed? playerListed = ((Component)component).GetComponentInParent<MenuPlayerListed>();
+        MenuPlayerListed? playerListed = component.GetComponentInParent<MenuPlayerListed>();
         if (playerListed != null && playerListed.playerName == component) return true;
-        WorldSpaceUIPlayerName? worldName = ((Component)component).GetComponentInParent<WorldSpaceUIPlayerName>();
+        WorldSpaceUIPlayerName? worldName = component.GetComponentInParent<WorldSpaceUIPlayerName>();
         if (worldName != null && worldName.text == component) return true;
-        LobbyChatUI? lobbyChat = ((Component)component).GetComponentInParent<LobbyChatUI>();
+        LobbyChatUI? lobbyChat = component.GetComponentInParent<LobbyChatUI>();
         if (lobbyChat != null && lobbyChat.spectateName == component) return true;
-        if (((Component)component).GetComponentInParent<SpectateNameUI>() != null) return true;
-        PlayerListDisplay? playerList = ((Component)component).GetComponentInParent<PlayerListDisplay>();
+        if (component.GetComponentInParent<SpectateNameUI>() != null) return true;
+        PlayerListDisplay? playerList = component.GetComponentInParent<PlayerListDisplay>();
         if (playerList != null && playerList.playerListText == component) return true;
-        MenuPageSaves? saves = ((Component)component).GetComponentInParent<MenuPageSaves>();
+        MenuPageSaves? saves = component.GetComponentInParent<MenuPageSaves>();
         return saves != null && saves.saveFileInfoRow3 == component;
     }
 
@@ -189,10 +189,10 @@ internal static class FontManager
         if (ApplyMenuLayout(textComponent, translatedText, original, japanese)) return;
         // The receipt rule also applies to non-Japanese text when translation is on or the
         // selected locale is ja-JP. A null locale result counts as not ja-JP.
-        if (((Component)textComponent) is TextMeshPro worldText && ((UnityEngine.Object)worldText.transform.parent)?.name == "Shop Receipt"
+        if (textComponent is TextMeshPro worldText && worldText.transform.parent?.name == "Shop Receipt"
             && (Plugin.EnableTranslation.Value || japanese
                 || UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocaleAsync.Result?.Identifier.Code == "ja-JP")
-            && ((Component)textComponent).GetComponentInParent<MapShopScreen>(true) is MapShopScreen mapShopScreen)
+            && textComponent.GetComponentInParent<MapShopScreen>(true) is MapShopScreen mapShopScreen)
         {
             textComponent.font = s_checkpointFont;
             textComponent.enableAutoSizing = false;
@@ -232,7 +232,7 @@ internal static class FontManager
 
     private static TMPFontState OriginalState(TMP_Text text)
     {
-        int key = ((UnityEngine.Object)text).GetInstanceID();
+        int key = text.GetInstanceID();
         // Layout is always derived from the state recorded the first time a component is seen,
         // never from its current values, so applying a profile twice does not compound. A 40pt
         // text scaled by 0.52 stays at 20.8 instead of shrinking to about 10.8 on the next pass.
@@ -269,14 +269,14 @@ internal static class FontManager
     private static bool ApplyMenuLayout(TMP_Text text, string content, TMPFontState original, bool japanese)
     {
         if (text is not TextMeshProUGUI || string.IsNullOrEmpty(content)) return false;
-        MenuPage menuPage = ((Component)text).GetComponentInParent<MenuPage>(true);
+        MenuPage menuPage = text.GetComponentInParent<MenuPage>(true);
         // For text that is not Japanese, menu rules run only when translation is on or the locale
         // is ja-JP; otherwise such text is left to the general path.
         if (!menuPage || (!japanese && !Plugin.EnableTranslation.Value && UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocaleAsync.Result?.Identifier.Code != "ja-JP")) return false;
 
-        string nodeName = ((UnityEngine.Object)text).name;
-        string parentName = text.transform.parent ? ((UnityEngine.Object)text.transform.parent).name : string.Empty;
-        bool menuButtonText = nodeName == "ButtonText" && ((Component)text).GetComponentInParent<MenuButton>(true);
+        string nodeName = text.name;
+        string parentName = text.transform.parent ? text.transform.parent.name : string.Empty;
+        bool menuButtonText = nodeName == "ButtonText" && text.GetComponentInParent<MenuButton>(true);
         bool compactStatus = false;
         bool singleLine = false;
         bool noparseStatus = false;
@@ -299,7 +299,7 @@ internal static class FontManager
             case MenuPageIndex.SettingsControls:
             case MenuPageIndex.SettingsGameplay:
             case MenuPageIndex.SettingsLoad:
-                if (nodeName == "Name" && ((Component)text).GetComponentInParent<MenuElementLanguage>(true))
+                if (nodeName == "Name" && text.GetComponentInParent<MenuElementLanguage>(true))
                 {
                     original.Restore(text); return true; // 言語色が消えないよう保護し、一覧の左右ボタンは舞台のマスク後へ移動する
                 }
@@ -307,13 +307,13 @@ internal static class FontManager
                 else if (parentName.StartsWith("Header ", StringComparison.Ordinal) || nodeName == "Header") size = 13;
                 else if (nodeName == "Element Name") { size = 11f; singleLine = true; }
                 else if (nodeName.StartsWith("Bar Text", StringComparison.Ordinal)) { size = 9.5f; compactStatus = true; }
-                else if (menuButtonText && ((Component)text).GetComponentInParent<MenuKeybind>(true)) size = 10;
-                else if (menuButtonText && ((Component)text).GetComponentInParent<MenuTwoOptions>(true)) size = 9;
+                else if (menuButtonText && text.GetComponentInParent<MenuKeybind>(true)) size = 10;
+                else if (menuButtonText && text.GetComponentInParent<MenuTwoOptions>(true)) size = 9;
                 else if (menuButtonText && parentName.IndexOf("RESET", StringComparison.OrdinalIgnoreCase) >= 0) size = 15;
                 else return false;
                 break;
             case MenuPageIndex.Lobby:
-                if (text == ((Component)text).GetComponentInParent<MenuPageLobby>(true)?.chatPromptText) size = 11;
+                if (text == text.GetComponentInParent<MenuPageLobby>(true)?.chatPromptText) size = 11;
                 else if (parentName == "Player Joining") size = 10;
                 else if (menuButtonText && japanese) size = 15;
                 else return false;
@@ -323,12 +323,12 @@ internal static class FontManager
             case MenuPageIndex.ServerList:
                 if (parentName == "Header") size = 21;
                 else if (parentName == "Mode Header") size = 15;
-                else if (menuButtonText && ((UnityEngine.Object)text.transform.parent.parent)?.name == "Menu Element Button Group") size = 15;
+                else if (menuButtonText && text.transform.parent.parent?.name == "Menu Element Button Group") size = 15;
                 else if (nodeName is "Info Row 1" or "Info Row 2" or "Info Row 3")
                 { size = 11.5f; singleLine = true; noparseStatus = nodeName == "Info Row 3" && content.Contains("<noparse>"); }
                 else if (nodeName == "Moon Text") size = 9.5f; else return false; break;
             case MenuPageIndex.Cosmetics:
-                if (!menuButtonText || !japanese || !((Component)text).GetComponentInParent<MenuElementButtonCosmeticCategory>(true)) return false; size = 14; break;
+                if (!menuButtonText || !japanese || !text.GetComponentInParent<MenuElementButtonCosmeticCategory>(true)) return false; size = 14; break;
             default: return false;
         }
 
@@ -357,7 +357,7 @@ internal static class FontManager
     internal static void AdjustTranslatedLayout(Text textComponent, string translatedText)
     {
         if (!Plugin.EnableJapaneseFont.Value || s_checkpointUnityFont == null || textComponent == null) return;
-        int key = ((UnityEngine.Object)textComponent).GetInstanceID();
+        int key = textComponent.GetInstanceID();
         if (!s_originalUGUIStates.TryGetValue(key, out UGUIFontState original) || !original.Matches(textComponent))
         {
             original = new(textComponent); s_originalUGUIStates[key] = original;
@@ -383,15 +383,15 @@ internal static class FontManager
         string hierarchy = GetHierarchyPath(component.transform).ToLowerInvariant();
         if (hierarchy.Contains("playercountfixedtextlobby") && plain.StartsWith("プレイヤー：", StringComparison.Ordinal))
             return new(1f, 0.72f, false, false, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 11f);
-        ItemInfoUI? itemInfo = ((Component)component).GetComponentInParent<ItemInfoUI>();
-        if (itemInfo != null && component.transform == ((Component)itemInfo).transform) return new(1f, 0.72f, false, false, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 15f);
-        StatsUI? statsUI = ((Component)component).GetComponentInParent<StatsUI>();
-        if (statsUI != null && component.transform == ((Component)statsUI).transform) return new(1f, 0.72f, false, false, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 20f);
-        MoonAttributeUI? moonAttribute = ((Component)component).GetComponentInParent<MoonAttributeUI>();
+        ItemInfoUI? itemInfo = component.GetComponentInParent<ItemInfoUI>();
+        if (itemInfo != null && component.transform == itemInfo.transform) return new(1f, 0.72f, false, false, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 15f);
+        StatsUI? statsUI = component.GetComponentInParent<StatsUI>();
+        if (statsUI != null && component.transform == statsUI.transform) return new(1f, 0.72f, false, false, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 20f);
+        MoonAttributeUI? moonAttribute = component.GetComponentInParent<MoonAttributeUI>();
         if (moonAttribute != null && moonAttribute.text == component) return new(1f, 0.45f, false, autoSizing: true, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 10f);
-        MenuElementMoonAttribute? moonMenu = ((Component)component).GetComponentInParent<MenuElementMoonAttribute>();
+        MenuElementMoonAttribute? moonMenu = component.GetComponentInParent<MenuElementMoonAttribute>();
         if (moonMenu != null && moonMenu.text == component) return new(1f, 0.45f, false, autoSizing: false, additionalLineSpacing: 0f, constrainToBounds: false, absoluteSize: 10f);
-        ExtractionPoint? extraction = ((Component)component).GetComponentInParent<ExtractionPoint>();
+        ExtractionPoint? extraction = component.GetComponentInParent<ExtractionPoint>();
         if (extraction != null && extraction.tubeScreenText == component) return new(0.55f, 0.42f, false, false);
         if (plain is "モード: 強" or "モード: 弱") return new(1.0f, 0.78f, false, false, 0f, false, 10f);
         // Status labels are shrunk only under an extraction path, so the same words elsewhere fall
@@ -544,7 +544,7 @@ internal static class FontManager
     private static bool IsLeftSideOfScreen(TMP_Text component)
     {
         if (Screen.width <= 0) return false;
-        Canvas? canvas = ((Component)component).GetComponentInParent<Canvas>();
+        Canvas? canvas = component.GetComponentInParent<Canvas>();
         Camera? eventCamera = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
         Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(eventCamera, component.rectTransform.position);
         // Left side means at most 48% of the width, e.g. x ≤ 921.6 on a 1920-pixel screen. Overlay
@@ -555,7 +555,7 @@ internal static class FontManager
     private static bool IsLowerHalfOfScreen(TMP_Text component)
     {
         if (Screen.height <= 0) return false;
-        Canvas? canvas = ((Component)component).GetComponentInParent<Canvas>();
+        Canvas? canvas = component.GetComponentInParent<Canvas>();
         Camera? eventCamera = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
         Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(eventCamera, component.rectTransform.position);
         // Screen y grows upward from the bottom, so this is the lower half, e.g. y ≤ 540 at 1080
@@ -565,15 +565,15 @@ internal static class FontManager
     internal static string? NormalizeTranslatedMarkup(TMP_Text component, string? text)
     {
         if (text == null) return null;
-        if (Plugin.EnableJapaneseFont.Value && ((UnityEngine.Object)component).name == "Info Row 1" && ContainsJapanese(text)
-            && text.Contains("<sprite name=$$>") && !text.Contains("<nobr>") && ((Component)component).GetComponentInParent<MenuPageSaves>(true))
+        if (Plugin.EnableJapaneseFont.Value && component.name == "Info Row 1" && ContainsJapanese(text)
+            && text.Contains("<sprite name=$$>") && !text.Contains("<nobr>") && component.GetComponentInParent<MenuPageSaves>(true))
         {
             // nobrはハンドル相当の空白が行境界へ落ちる場合だけ効く。複数プレイヤーの領域を本文へ
             // 追加してから行頭を詰めるため、次の人のアイコンへ広い間隔が残らない。
             text = text.Replace("      ", "  ").Replace("<sprite name=$$>", "<nobr><sprite name=$$>") + "</nobr>";
         }
         // 設定メニュー側の項目名だけ前後の改行を落とす。ゲーム側の英語テキストには触れない。
-        if (Plugin.EnableJapaneseFont.Value && ((UnityEngine.Object)component).name == "Element Name" && ContainsJapanese(text) && ((Component)component).GetComponentInParent<MenuSettingElement>(true))
+        if (Plugin.EnableJapaneseFont.Value && component.name == "Element Name" && ContainsJapanese(text) && component.GetComponentInParent<MenuSettingElement>(true))
         {
             // Only CR and LF are trimmed; surrounding spaces stay.
             text = text.Trim('\r', '\n');
