@@ -477,14 +477,12 @@ internal static class FontManager
         LayoutProfile ResolveFallbackProfile()
         {
             bool popup = hierarchy.Contains("popup") || hierarchy.Contains("dialog") || hierarchy.Contains("confirm") || hierarchy.Contains("warning");
-            bool settings = settingsHierarchy;
             bool password = hierarchy.Contains("password");
-            bool lobby = hierarchy.Contains("lobby");
             bool save = hierarchy.Contains("save");
             if (password) return new LayoutProfile(0.50f, 0.24f, text.Contains('\n'), true, 0f, false, 0f);
-            if (lobby) return new LayoutProfile(0.50f, 0.24f, text.Contains('\n'), true, 0f, false, 0f);
+            if (lobbyScene) return new LayoutProfile(0.50f, 0.24f, text.Contains('\n'), true, 0f, false, 0f);
             if (save) return new LayoutProfile(0.62f, 0.34f, text.Length > 18 || text.Contains('\n'), true, 0f, false, 0f);
-            if (settings) return new LayoutProfile(0.24f, 0.14f, text.Length > 20 || text.Contains('\n'), true, 0f, true, 0f);
+            if (settingsHierarchy) return new LayoutProfile(0.24f, 0.14f, text.Length > 20 || text.Contains('\n'), true, 0f, true, 0f);
             if (popup) return new LayoutProfile(0.45f, 0.20f, true, true, 0f, true, 0f);
             if (text.Contains('\n') || plain.Length >= 18) return new LayoutProfile(0.46f, 0.20f, true, true, 0f, true, 0f);
             // The default scale comes from configuration, with a minimum of 28% of the original

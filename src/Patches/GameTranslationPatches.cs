@@ -251,8 +251,7 @@ internal static class MenuButtonTranslationPatch
             return;
         }
         if (string.IsNullOrEmpty(__instance.buttonTextString) || text == null) return;
-        string translated = ModTranslationSettings.TranslateForComponent(text, __instance.buttonTextString, installSpeechInteractions: true);
-        text.text = translated;
+        text.text = ModTranslationSettings.TranslateForComponent(text, __instance.buttonTextString, installSpeechInteractions: true);
     }
 
     [HarmonyFinalizer]
