@@ -6,7 +6,6 @@ using HarmonyLib;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
@@ -158,7 +157,7 @@ internal static class StatsUIUpgradeDisplayNamePatch
     {
         string original = __result;
         if (string.IsNullOrWhiteSpace(original)) return;
-        string translated = Localization.TranslationManager.Translate(original);
+        string translated = TranslationManager.Translate(original);
         if (string.IsNullOrWhiteSpace(translated)) translated = original;
         __result = ItemAttributesLocalizedNamePatch.NormalizeItemName(translated);
     }

@@ -14,7 +14,7 @@ internal static class SelfDestructSpeechPatch
     /// comparison, so a match must be exact.
     /// </summary>
     private static readonly HashSet<string> originals =
-        new(System.StringComparer.Ordinal);
+        new(StringComparer.Ordinal);
     private static readonly ConditionalWeakTable<TTSVoice, object> originalVoices = new();
     private static readonly ConditionalWeakTable<TMP_Text, object> originalBubbles = new();
     private static readonly object marker = new();
@@ -23,9 +23,9 @@ internal static class SelfDestructSpeechPatch
 
     internal static bool RegisterTableLine(string key, string source)
     {
-        if (!key.StartsWith("SELF_DESTRUCT.", System.StringComparison.Ordinal)
+        if (!key.StartsWith("SELF_DESTRUCT.", StringComparison.Ordinal)
             && key != "SELF_DESTRUCT_CANCEL" && !key.StartsWith("BETRAYAL_FAREWELL.",
-                System.StringComparison.Ordinal))
+                StringComparison.Ordinal))
             return false;
 
         originals.Add(source);

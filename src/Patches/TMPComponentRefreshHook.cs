@@ -1,4 +1,3 @@
-using HarmonyLib;
 using TMPro;
 
 namespace REPOJapaneseTranslation.Patches;

@@ -1,6 +1,5 @@
 using HarmonyLib;
 using REPOJapaneseTranslation.Localization;
-using TMPro;
 
 namespace REPOJapaneseTranslation.Patches;
 

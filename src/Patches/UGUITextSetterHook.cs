@@ -1,6 +1,4 @@
-using HarmonyLib;
 using REPOJapaneseTranslation.Localization;
-using TMPro;
 using UnityEngine.UI;
 
 namespace REPOJapaneseTranslation.Patches;
