@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace REPOJapaneseTranslation.Tests;
 
-/// <summary>The rules, branches and error paths that the jobs rest on.</summary>
+/// <summary>The rules, branches and error paths that those features rest on.</summary>
 public class RuleTests : GameTest
 {
     private static StringTableEntry? Entry(string table, string key) =>

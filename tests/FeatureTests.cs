@@ -7,8 +7,8 @@ using UnityEngine.UI;
 
 namespace REPOJapaneseTranslation.Tests;
 
-/// <summary>One short test for each job of the plug-in.</summary>
-public class JobTests : GameTest
+/// <summary>One short test for each thing the plug-in does.</summary>
+public class FeatureTests : GameTest
 {
     [Fact]
     public void LoaderStartsThePluginWithItsSettingsPatchesAndFont()
