@@ -117,11 +117,6 @@ namespace UnityEngine
     }
 }
 
-namespace UnityEngine.Events
-{
-    public delegate void UnityAction();
-}
-
 namespace UnityEngine.TextCore
 {
     public struct FaceInfo
